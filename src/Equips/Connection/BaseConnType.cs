@@ -1,0 +1,7 @@
+namespace Zenrolor.Equips.Connection
+{
+    public class BaseConnType
+    {
+        public object Connection { get; set; }
+    }
+}

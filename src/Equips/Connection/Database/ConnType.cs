@@ -1,0 +1,7 @@
+namespace Zenrolor.Equips.Connection.Database
+{
+    public class ConnType : BaseConnType
+    {
+        public string ConnectionString { get; set; }
+    }
+}
