@@ -62,13 +62,17 @@ namespace Tests
         }
 
         [Fact]
-        public void ReadOfFailingSqlGivesFalseAndABufferOfLen()
+        public void ReadOfFailingSqlOrUnreachableServerGivesFalseAndABufferOfLen()
         {
             var equip = Equip();
             object[] buff;
             Assert.False(equip.Read("SELECT * FROM dbo.Missing", 0, 3, out buff));
             Assert.Equal(new object[3], buff);
             equip.Close();
+            ((ConnType)equip.Main.ConnType).ConnectionString = "Server=127.0.0.1,1;User Id=sa;Password=x;Connect Timeout=1";
+            Assert.False(equip.Read("SELECT 1", 0, 2, out buff));
+            Assert.Equal(new object[2], buff);
+            Assert.False(equip.Write(1, 10, new object[] { 5 }));
         }
     }
 }

@@ -16,9 +16,9 @@ namespace Tests
         public void WrittenValuesReadBackAtTheirAddresses()
         {
             var equip = Open();
-            Assert.False(equip.Write(3, 10, new object[] { "a", 7 }));
+            Assert.True(equip.Write(3, 10, new object[] { "a", 7 }));
             // A second write into the same block updates its map in place.
-            Assert.False(equip.Write(3, 11, new object[] { "b" }));
+            Assert.True(equip.Write(3, 11, new object[] { "b" }));
             object[] buff;
             Assert.True(equip.Read("3", 9, 4, out buff));
             Assert.Equal(new object[] { null, "a", "b", null }, buff);

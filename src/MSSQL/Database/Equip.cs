@@ -20,7 +20,14 @@ namespace Zenrolor.Equip.ConfigInfo.MSSQL.Database
                 if (readconn.State == ConnectionState.Open)
                     return true;
                 readconn.ConnectionString = ((Zenrolor.Equips.Connection.Database.ConnType)this.Main.ConnType).ConnectionString;
-                readconn.Open();
+                try
+                {
+                    readconn.Open();
+                }
+                catch (Exception ex)
+                {
+                    ICSharpCode.Core.LoggingService.Error(string.Format("打开数据库设备连接失败!-({0})", ex.Message));
+                }
                 if (readconn != null && readconn.State == ConnectionState.Open)
                 {
                     // The opened connection is published on the shared connection type, so other

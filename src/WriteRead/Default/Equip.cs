@@ -65,8 +65,7 @@ namespace Zenrolor.Equip.ConfigInfo.WriteRead.Default
                     dic.Add(i + start, buff[i]);
                 }
             }
-            // Write reports false even though the values have been stored.
-            return false;
+            return true;
         }
         public override void Close()
         {
