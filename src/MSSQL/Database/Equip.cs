@@ -53,12 +53,11 @@ namespace Zenrolor.Equip.ConfigInfo.MSSQL.Database
 
                 if (!this.Open()) return false;
                 SqlDataAdapter sda = null;
-                // The block argument is run directly as the SQL text, and start and len play no
-                // part in the query.
-                string sql = block.ToString();
                 try
                 {
-                    sda = new SqlDataAdapter(sql, readconn);
+                    // The block argument is run directly as the SQL text, and start and len play
+                    // no part in the query.
+                    sda = new SqlDataAdapter(block, readconn);
                     DataSet ds = new DataSet();
                     sda.Fill(ds);
                     DataTable dt = ds.Tables[0];
