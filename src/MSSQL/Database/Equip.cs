@@ -14,7 +14,7 @@ namespace Zenrolor.Equip.ConfigInfo.MSSQL.Database
                 // Close leaves the field null, so the connection is rebuilt here before the state
                 // check can run on it.
                 if (readconn == null)
-                    readconn = new System.Data.SqlClient.SqlConnection();
+                    readconn = new SqlConnection();
                 // An already open connection is reused as is and its connection string is not
                 // reassigned, since that is only allowed while it is closed.
                 if (readconn.State == ConnectionState.Open)
@@ -129,7 +129,7 @@ namespace Zenrolor.Equip.ConfigInfo.MSSQL.Database
                         readconn = null;
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     ICSharpCode.Core.LoggingService.Error(string.Format("关闭数据库设备连接失败!-({0})", ex.Message));
                     ICSharpCode.Core.LoggingService.Error(ex.StackTrace);
